@@ -33,8 +33,7 @@ namespace LorroLor.Moderation2.API.Models
                     tcs.SetResult(null);
                 }
             });
-            var task = tcs.Task;
-            await task;
+            await tcs.Task;
             if (ec != null)
             {
                 throw ec;
@@ -59,8 +58,7 @@ namespace LorroLor.Moderation2.API.Models
                     ev.SetResult(default(T));
                 }
             });
-            var resultTask = ev.Task;
-            var result = await resultTask;
+            var result = await ev.Task;
 
             if (resex != null)
             {
