@@ -120,10 +120,10 @@ namespace LorroLor.Moderation2.API.Models
             }
             lock (m_TransientAccessRestrictors)
             {
-                foreach (var c in m_TransientAccessRestrictors)
+                foreach (var type in m_TransientAccessRestrictors)
                 {
                     // A constructor that throws here ends the whole call.
-                    var instance = Activator.CreateInstance(c);
+                    var instance = Activator.CreateInstance(type);
                     if (instance is IAccessRestrictor restrictor)
                     {
                         restrictions.Add(restrictor);

@@ -15,7 +15,7 @@ namespace LorroLor.Moderation2.API.Models
         public static async Task RunOnGameThreadAsync(Action action)
         {
             TaskCompletionSource<object> tcs = new TaskCompletionSource<object>();
-            Exception ec = null;
+            Exception exception = null;
             Rocket.Core.Utils.TaskDispatcher.QueueOnMainThread(() =>
             {
                 try
@@ -24,7 +24,7 @@ namespace LorroLor.Moderation2.API.Models
                 }
                 catch (Exception ex)
                 {
-                    ec = ex;
+                    exception = ex;
                 }
                 finally
                 {
@@ -34,35 +34,35 @@ namespace LorroLor.Moderation2.API.Models
                 }
             });
             await tcs.Task;
-            if (ec != null)
+            if (exception != null)
             {
-                throw ec;
+                throw exception;
             }
         }
 
         public static async Task<T> RunOnGameThreadAsync<T>(Func<T> action)
         {
-            TaskCompletionSource<T> ev = new TaskCompletionSource<T>();
-            Exception resex = null;
+            TaskCompletionSource<T> tcs = new TaskCompletionSource<T>();
+            Exception exception = null;
             Rocket.Core.Utils.TaskDispatcher.QueueOnMainThread(() =>
             {
                 try
                 {
-                    ev.SetResult(action.Invoke());
+                    tcs.SetResult(action.Invoke());
                 }
                 catch (Exception ex)
                 {
-                    resex = ex;
+                    exception = ex;
                     // The task is completed with a default value so the await returns. The
                     // captured exception is then thrown instead of that value.
-                    ev.SetResult(default(T));
+                    tcs.SetResult(default(T));
                 }
             });
-            var result = await ev.Task;
+            var result = await tcs.Task;
 
-            if (resex != null)
+            if (exception != null)
             {
-                throw resex;
+                throw exception;
             }
 
             return result;
